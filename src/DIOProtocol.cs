@@ -10,8 +10,8 @@ namespace LANNOTRA
 	/// </summary>
 	public static class DIOProtocol
 	{
-		public const short ERR_CONNECT = -1;	// module can't be reached or didn't answer
-		public const short ERR_REPLY = -2;		// module refused the command (?AA) or answered out of form
+		private const short ERR_CONNECT = -1;	// module can't be reached or didn't answer
+		private const short ERR_REPLY = -2;		// module refused the command (?AA) or answered out of form
 
 		public static short ReadDILatch(CIO io, ref CmdDebug cmdDebug, int latchType, ref uint channels, Byte[] pin)
 		{

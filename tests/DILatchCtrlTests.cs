@@ -34,6 +34,16 @@ namespace LANNOTRA
 			return ctrl.Controls.Find(name, false)[0];
 		}
 
+		// each of the 8 channels is Lime where its bit is set in the mask, dark green where not
+		static void AssertLit(DILatchCtrl ctrl, int high, int low)
+		{
+			for (int i = 0; i < 8; i++)
+			{
+				Assert.Equal((high >> i & 1) == 1 ? Color.Lime : offColor, Find(ctrl, "DIH_Latch" + i).BackColor);
+				Assert.Equal((low >> i & 1) == 1 ? Color.Lime : offColor, Find(ctrl, "DIL_Latch" + i).BackColor);
+			}
+		}
+
 		[Fact]
 		public void LayoutPutsFourChannelsBesideTitlesAndMoreInRowsOfEight()
 		{
@@ -63,11 +73,7 @@ namespace LANNOTRA
 		{
 			DILatchCtrl ctrl = new DILatchCtrl(NewIO(StartDevice(0x05, 0x0A).port, 8), false);
 			ctrl.UpdateDILatch();
-			for (int i = 0; i < 8; i++)
-			{
-				Assert.Equal(i == 0 || i == 2 ? Color.Lime : offColor, Find(ctrl, "DIH_Latch" + i).BackColor);
-				Assert.Equal(i == 1 || i == 3 ? Color.Lime : offColor, Find(ctrl, "DIL_Latch" + i).BackColor);
-			}
+			AssertLit(ctrl, 0x05, 0x0A);	// high CH:00, CH:02; low CH:01, CH:03
 		}
 
 		[Fact]
@@ -79,11 +85,7 @@ namespace LANNOTRA
 			((Button)Find(ctrl, "btnClrLatch")).PerformClick();
 			Assert.Equal(0u, device.highLatch | device.lowLatch);
 			ctrl.UpdateDILatch();
-			for (int i = 0; i < 8; i++)
-			{
-				Assert.Equal(offColor, Find(ctrl, "DIH_Latch" + i).BackColor);
-				Assert.Equal(offColor, Find(ctrl, "DIL_Latch" + i).BackColor);
-			}
+			AssertLit(ctrl, 0, 0);
 		}
 
 		[Fact]

@@ -13,7 +13,7 @@ namespace LANNOTRA
 	{
 		public uint highLatch;
 		public uint lowLatch;
-		public string address = "01";	// AA
+		private string address = "01";	// AA
 		private TcpListener listener;
 
 		public DIODevice(int port, uint high, uint low)
